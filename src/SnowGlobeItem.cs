@@ -42,6 +42,7 @@ namespace SnowGlobe
         private float _shakeAnim;
         private Vector3 _lastGravityLocal; // local gravity direction at the last simulation step
         private bool _settled;
+        private float _stillTime; // how long nothing has moved noticeably
         private bool _initialized;
         private float _nextMelodyNoise; // next monster noise pulse while the melody plays
 
@@ -306,6 +307,7 @@ namespace SnowGlobe
             {
                 // settled snow only moves again once the globe is turned noticeably
                 if ((gravityLocal - _lastGravityLocal).sqrMagnitude < 0.0004f) return;
+                _stillTime = 0f;
             }
 
             _lastGravityLocal = gravityLocal;
@@ -372,8 +374,9 @@ namespace SnowGlobe
             }
             snowSystem.SetParticles(_particles, _count);
 
-            // settled = no longer drifting AND nothing moves noticeably
-            _settled = !driftPhase && maxSpeedSq < 0.000020f;
+            // settled = no longer drifting AND nothing has moved noticeably for half a second
+            _stillTime = !driftPhase && maxSpeedSq < 0.000020f ? _stillTime + dt : 0f;
+            _settled = _stillTime > 0.5f;
         }
     }
 }
