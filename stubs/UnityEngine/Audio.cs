@@ -18,8 +18,8 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public bool playOnAwake = true, loop;
-        public float volume = 1f, pitch = 1f, spatialBlend, minDistance = 1f, maxDistance = 500f, dopplerLevel = 1f;
+        public bool playOnAwake, loop;
+        public float volume = 1f, pitch = 1f, spatialBlend, minDistance, maxDistance, dopplerLevel;
         public AudioRolloffMode rolloffMode;
         public AudioClip clip;
         public Audio.AudioMixerGroup outputAudioMixerGroup;

@@ -139,8 +139,8 @@ namespace UnityEngine
     {
         public class MainModule
         {
-            public bool playOnAwake = true, loop = true;
-            public float duration = 5f, startLifetime = 5f, startSpeed = 5f, gravityModifier;
+            public bool playOnAwake, loop;
+            public float duration, startLifetime, startSpeed, gravityModifier;
             public ParticleSystemSimulationSpace simulationSpace;
             public int maxParticles = 1000;
         }
