@@ -73,7 +73,8 @@ public static class Host
         Transform snow = Globe.snowSystem.transform;
         Vector3 sum = Vector3.zero;
         Vector3[] flakes = Flakes();
-        foreach (var f in flakes) sum += snow.TransformPoint(f) - snow.TransformPoint(Globe.domeCenter);
+        Vector3 centre = snow.TransformPoint(Globe.domeCenter);
+        foreach (var f in flakes) sum += snow.TransformPoint(f) - centre;
         return sum / flakes.Length;
     }
 
