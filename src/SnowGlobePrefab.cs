@@ -13,7 +13,7 @@ namespace SnowGlobe
 
         internal static Item CreateItem(AssetBundle bundle)
         {
-            Texture2D Tex(string ar) => bundle.LoadAsset<Texture2D>("Assets/Source/" + ar + ".png");
+            Texture2D Tex(string name) => bundle.LoadAsset<Texture2D>("Assets/Source/" + name + ".png");
 
             Mesh baseMesh = FindMesh(bundle, "Base");
             Mesh plaqueMesh = FindMesh(bundle, "Plaque");
@@ -21,7 +21,7 @@ namespace SnowGlobe
             Mesh islandMesh = FindMesh(bundle, "Island");
 
             AudioClip chimeClip = bundle.LoadAsset<AudioClip>("Assets/Source/ShakeGlobeSound.ogg");
-            AudioClip pickupClip = AudioClip.Create("SnowGlobeSilence", 1, 1, 44100, false);
+            AudioClip pocketClip = AudioClip.Create("SnowGlobeSilence", 1, 1, 44100, false);
             AudioClip musicClip = bundle.LoadAsset<AudioClip>("Assets/Source/MusicBox.ogg");
             Texture2D iconTex = bundle.LoadAsset<Texture2D>("Assets/Source/SnowGlobeIcon.png");
 
@@ -49,9 +49,9 @@ namespace SnowGlobe
 
             // Collision box spanning the base, the plaque and the glass.
             BoxCollider col = root.AddComponent<BoxCollider>();
-            Bounds basePlusPlaque = baseMesh.bounds;
+            Bounds baseBounds = baseMesh.bounds;
             Bounds domeBounds = domeMesh.bounds;
-            Bounds overall = basePlusPlaque;
+            Bounds overall = baseBounds;
             overall.Encapsulate(domeBounds);
             overall.Encapsulate(plaqueMesh.bounds);
             col.center = overall.center;
@@ -162,7 +162,7 @@ namespace SnowGlobe
             item.pocketAnim = "";
             item.throwAnim = "";
             item.toolTips = new string[] { "Shake : [LMB]" };
-            item.pocketSFX = pickupClip;
+            item.pocketSFX = pocketClip;
             item.itemIcon = Sprite.Create(iconTex, new Rect(0f, 0f, iconTex.width, iconTex.height), new Vector2(0.5f, 0.5f), 100f);
             item.spawnPrefab = root;
 
@@ -180,8 +180,8 @@ namespace SnowGlobe
             comp.musicSource = musicSource;
             comp.domeCenter = domeBounds.center;
             comp.domeRadius = domeBounds.extents.x;
-            comp.floorY = basePlusPlaque.max.y;
-            comp.groundHeights = BuildHeightField(islandMesh, basePlusPlaque.max.y, domeBounds.extents.x, GroundGrid);
+            comp.floorY = baseBounds.max.y;
+            comp.groundHeights = BuildHeightField(islandMesh, baseBounds.max.y, domeBounds.extents.x, GroundGrid);
 
             return item;
         }
