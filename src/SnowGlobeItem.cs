@@ -81,7 +81,7 @@ namespace SnowGlobe
             _center = domeCenter;
             _radius = Mathf.Max(0.02f, domeRadius - FlakeMargin);
             _floor = floorY + 0.0018f;
-            _count = 600;
+            _count = SnowGlobePrefab.FlakeCount;
             _particles = new ParticleSystem.Particle[_count];
             _vel = new Vector3[_count];
             _speedMul = new float[_count];
@@ -164,7 +164,7 @@ namespace SnowGlobe
         private float GroundAt(float x, float z)
         {
             if (groundHeights == null || domeRadius <= 0f) return floorY;
-            const int N = 96;
+            const int N = SnowGlobePrefab.GroundGrid;
             float step = 2f * domeRadius / (N - 1);
             float gx = Mathf.Clamp((x + domeRadius) / step, 0f, N - 1.001f);
             float gz = Mathf.Clamp((z + domeRadius) / step, 0f, N - 1.001f);

@@ -8,7 +8,7 @@ namespace SnowGlobe
 {
     internal static class SnowGlobePrefab
     {
-        internal const float FlakeCount = 600f;
+        internal const int FlakeCount = 600;
         internal const int GroundGrid = 96;
 
         internal static Item CreateItem(AssetBundle bundle)
@@ -107,7 +107,7 @@ namespace SnowGlobe
             main.loop = true;
             main.duration = 100000f;
             main.simulationSpace = ParticleSystemSimulationSpace.Local;
-            main.maxParticles = (int)FlakeCount;
+            main.maxParticles = FlakeCount;
             main.startLifetime = 100000f;
             main.startSpeed = 0f;
             main.gravityModifier = 0f;
