@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 
 namespace SnowGlobe
@@ -334,8 +333,7 @@ namespace SnowGlobe
             float maxSpeedSq = 0f;
             for (int i = 0; i < _count; i++)
             {
-                var p = _particles[i];
-                var pos = p.position;
+                var pos = _particles[i].position;
                 var prev = pos;
                 var vel = _vel[i];
                 Vector3 target = gravityLocal * (FallSpeed * _speedMul[i]);
